@@ -1,0 +1,104 @@
+using Microsoft.AspNetCore.Mvc;
+using System;
+using System.Threading.Tasks;
+using Microsoft.Graph;
+using TalneLin.Models;
+using Microsoft.Identity.Client;
+using Microsoft.Graph.Auth;
+using TalneLin.APIs.Helper;
+
+namespace TalneLin.APIs.Controllers
+{
+    [Route("api/[controller]")]
+    [ApiController]
+    public class OutlookCalendarController : Controller
+    {
+        public OutlookCalendarController()
+        {
+            
+        }
+
+        [HttpPost("get-calendar")]
+        public async Task<IActionResult> OutlookCalendar([FromBody] GoogleCalendar request)
+        {
+            try
+            {
+                var confidentialClientApplication = ConfidentialClientApplicationBuilder
+                    .Create("<client-id>")
+                    .WithTenantId("<tenant-id>")
+                    .WithClientSecret("<client-secret>")
+                    .Build();
+
+                var authProvider = new ClientCredentialProvider(confidentialClientApplication,
+                    "https://graph.microsoft.com/.default");
+
+                var graphClient = new GraphServiceClient(authProvider);
+
+                var result = await graphClient.Me.Calendars.Request().GetAsync();
+                return Ok(result);
+            }
+            catch (Exception)
+            {
+                throw;
+            }
+
+        }
+
+        [HttpPost("outlook-authen")]
+        public async Task<IActionResult> OutlookAuthenicate([FromBody] GoogleCalendar request)
+        {
+            var confidentialClientApplication = ConfidentialClientApplicationBuilder
+                    .Create("<client-id>")
+                    .WithAuthority("https://login.microsoftonline.com/<tenant-id>/v2.0", true)
+                    .WithClientSecret("<client-secret>")
+                    .Build();
+
+            var authProvider = new ClientCredentialProvider(confidentialClientApplication,
+                "https://graph.microsoft.com/.default");           
+
+            var graphClient = new GraphServiceClient(authProvider);
+            var result = await graphClient.Me
+                                          .Request()
+                                          .WithForceRefresh(true)
+                                          .GetAsync();
+            if (result != null)
+            {
+                var response = new Response()
+                {
+                    IsSuccess = true,
+                    Message = "Successful"
+                };
+                return Ok(response);
+            }
+            var response1 = new Response()
+            {
+                IsSuccess = false,
+                Message = "Failed"
+            };
+
+            return Ok(response1);
+
+        }
+
+        // Get the current user
+        public static async Task<Microsoft.Graph.User> GetMeAsync()
+        {
+            try
+            {
+                var graphClient = OutlookCalendarHelper.GetAuthenticatedClient();
+                var me = await graphClient.Me.Request().GetAsync();
+                if (me != null)
+                {
+                    return me;
+                }
+                return null;
+            }
+            catch (Exception)
+            {
+                throw;
+            }  
+        }
+
+
+    }
+}
