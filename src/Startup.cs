@@ -31,7 +31,8 @@ namespace TalneLin.APIs
             string connString = Configuration.GetConnectionString("DBConnection");
             // Scoped, so each request gets one context, and the transient data provider resolved
             // in that request shares it.
-            services.AddDbContext<TalneLinDbContext>(options => options.UseSqlServer(connString), ServiceLifetime.Scoped, ServiceLifetime.Scoped);
+            // "DBProvider": "Sqlite" puts the data in a SQLite file where no SQL Server can be had.
+            services.AddDbContext<TalneLinDbContext>(options => { if (Configuration["DBProvider"] == "Sqlite") options.UseSqlite(connString); else options.UseSqlServer(connString); }, ServiceLifetime.Scoped, ServiceLifetime.Scoped);
             
             services.AddCors(options =>
             {
@@ -55,8 +56,10 @@ namespace TalneLin.APIs
         }
 
         // This method gets called by the runtime. Use this method to configure the HTTP request pipeline.
-        public void Configure(IApplicationBuilder app, IWebHostEnvironment env)
+        public void Configure(IApplicationBuilder app, IWebHostEnvironment env, TalneLinDbContext dbContext)
         {
+            dbContext.Database.EnsureCreated();
+
             if (env.IsDevelopment())
             {
                 app.UseDeveloperExceptionPage();

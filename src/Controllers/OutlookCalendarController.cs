@@ -13,9 +13,11 @@ namespace TalneLin.APIs.Controllers
     [ApiController]
     public class OutlookCalendarController : Controller
     {
-        public OutlookCalendarController()
+        private readonly Microsoft.Extensions.Configuration.IConfiguration _config;
+
+        public OutlookCalendarController(Microsoft.Extensions.Configuration.IConfiguration config)
         {
-            
+            _config = config;
         }
 
         [HttpPost("get-calendar")]
@@ -24,9 +26,9 @@ namespace TalneLin.APIs.Controllers
             try
             {
                 var confidentialClientApplication = ConfidentialClientApplicationBuilder
-                    .Create("<client-id>")
-                    .WithTenantId("<tenant-id>")
-                    .WithClientSecret("<client-secret>")
+                    .Create(_config["AzureAd:ClientId"])
+                    .WithTenantId(_config["AzureAd:TenantId"])
+                    .WithClientSecret(_config["AzureAd:ClientSecret"])
                     .Build();
 
                 var authProvider = new ClientCredentialProvider(confidentialClientApplication,
@@ -48,9 +50,9 @@ namespace TalneLin.APIs.Controllers
         public async Task<IActionResult> OutlookAuthenicate([FromBody] GoogleCalendar request)
         {
             var confidentialClientApplication = ConfidentialClientApplicationBuilder
-                    .Create("<client-id>")
-                    .WithAuthority("https://login.microsoftonline.com/<tenant-id>/v2.0", true)
-                    .WithClientSecret("<client-secret>")
+                    .Create(_config["AzureAd:ClientId"])
+                    .WithAuthority($"https://login.microsoftonline.com/{_config["AzureAd:TenantId"]}/v2.0", true)
+                    .WithClientSecret(_config["AzureAd:ClientSecret"])
                     .Build();
 
             var authProvider = new ClientCredentialProvider(confidentialClientApplication,

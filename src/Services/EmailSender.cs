@@ -34,7 +34,7 @@ namespace TalneLin.APIs.Services
         {
             var svgLogo = GetLogo();
             var emailMessage = new MimeMessage();
-            emailMessage.From.Add(new MailboxAddress(_smtpConfig.SenderEmail));
+            emailMessage.From.Add(new MailboxAddress(null, _smtpConfig.SenderEmail));
             emailMessage.To.AddRange(message.To);
             emailMessage.Subject = message.Subject;
             // Body is inserted into the HTML unescaped, so callers pass markup and must encode any

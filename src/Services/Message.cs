@@ -14,10 +14,10 @@ namespace TalneLin.APIs.Services
         /// Addresses are converted to MailboxAddress right away, so a null to throws here.
         /// attachments is kept as the same list reference.
         /// </summary>
-        public Message(IEnumerable<string> to, string subject, string body, List<string> attachments)
+        public Message(IEnumerable<string> to, string subject, string body, List<string> attachments = null)
         {
             To = new List<MailboxAddress>();
-            To.AddRange(to.Select(x => new MailboxAddress(x)));
+            To.AddRange(to.Select(x => new MailboxAddress(null, x)));
             Subject = subject;
             Body = body;
             Attachments = attachments;

@@ -1,0 +1,8 @@
+namespace TalneLin.Models
+{
+    public class UserResponse
+    {
+        public bool IsSuccess { get; set; }
+        public string Message { get; set; }
+    }
+}
