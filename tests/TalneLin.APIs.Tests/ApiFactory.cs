@@ -52,9 +52,12 @@ namespace TalneLin.APIs.Tests
         protected override void Dispose(bool disposing)
         {
             base.Dispose(disposing);
-            _smtpStop.Cancel();
-            _smtp.Wait();
-            Directory.Delete(Folder, true);
+            if (!_smtpStop.IsCancellationRequested)
+            {
+                _smtpStop.Cancel();
+                _smtp.Wait();
+                Directory.Delete(Folder, true);
+            }
         }
 
         private static int FreePort()
