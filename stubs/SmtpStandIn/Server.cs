@@ -1,8 +1,9 @@
 // SMTP stand-in for the mail server that EmailSender sends through, built on the SmtpServer
 // package. It listens on a localhost port with implicit TLS, requires AUTH with the user and
 // password it is given, and saves each message as an .eml file in the folder it is given. Its
-// certificate is a self-signed localhost certificate made at start and trusted for the current
-// user (its public part is added to the CurrentUser Root store) until it stops.
+// certificate is a self-signed certificate for localhost made at start and trusted for the current
+// user (its public part is added to the CurrentUser Root store) until it stops. Its subject is its
+// own, so a system certificate named CN=localhost (Debian's snakeoil) is not taken for its issuer.
 //   dotnet run --project stubs/SmtpStandIn -- <port> <user> <password> <folder>
 using SmtpServer;
 using SmtpServer.Authentication;
@@ -70,7 +71,7 @@ namespace SmtpStandIn
         private static X509Certificate2 CreateCertificate()
         {
             using var key = RSA.Create(2048);
-            var request = new CertificateRequest("CN=localhost", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+            var request = new CertificateRequest("CN=SMTP stand-in", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
             var names = new SubjectAlternativeNameBuilder();
             names.AddDnsName("localhost");
             request.CertificateExtensions.Add(names.Build());
@@ -107,7 +108,9 @@ namespace SmtpStandIn
             public async Task<SmtpResponse> SaveAsync(ISessionContext context, IMessageTransaction transaction, ReadOnlySequence<byte> buffer, CancellationToken cancellationToken)
             {
                 var path = Path.Combine(_folder, $"{DateTime.UtcNow:yyyyMMdd-HHmmss}-{Guid.NewGuid():N}.eml");
-                await File.WriteAllBytesAsync(path, buffer.ToArray(), cancellationToken);
+                // Written under another name first, so a reader never sees half a message.
+                await File.WriteAllBytesAsync(path + ".part", buffer.ToArray(), cancellationToken);
+                File.Move(path + ".part", path);
                 return SmtpResponse.Ok;
             }
         }
