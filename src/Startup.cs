@@ -73,6 +73,8 @@ namespace TalneLin.APIs
             // controllers and the hub.
             app.UseCors("CorsPolicy");
 
+            app.UseAuthentication();
+
             app.UseAuthorization();
 
             app.UseEndpoints(endpoints =>

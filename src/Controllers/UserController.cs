@@ -8,6 +8,7 @@ using Newtonsoft.Json;
 using TalneLin.APIs.Services;
 using System;
 using System.Collections.Generic;
+using System.Net;
 
 namespace TalneLin.APIs.Controllers
 {    
@@ -162,6 +163,7 @@ namespace TalneLin.APIs.Controllers
                 {
                     emailList.Add(str);
                 }
+                await _emailSender.SendEmailAsync(new Message(emailList, model.SubjectTitle, body));
                 var ressponse = new MeshcalClientRespone();
                 ressponse.MeshcalId = model.MeshcalId;
                 ressponse.ListEmail = emailList;
@@ -177,7 +179,7 @@ namespace TalneLin.APIs.Controllers
         }
 
         [HttpPost("meshcal-client")]
-        public IActionResult MeshcalClient(MeshcalClientRequest model)
+        public async Task<IActionResult> MeshcalClient(MeshcalClientRequest model)
         {
             try
             {
@@ -211,7 +213,7 @@ namespace TalneLin.APIs.Controllers
                     fromEmail = model.SchedulerEmail.Split("@")[0];
                 }
 
-                var html = string.Format("<div><p>Hello {0},</p><p>Congratulations, please choose from the following Secured Meshcal Meeting availabilities</p>", fromEmail);
+                var html = string.Format("<div><p>Hello {0},</p><p>Congratulations, please choose from the following Secured Meshcal Meeting availabilities</p>", WebUtility.HtmlEncode(fromEmail));
                 var content = string.Empty;
                 int no = 0;
                 var preBody = "https://outlook.office.com/calendar/0/deeplink/compose?";
@@ -221,16 +223,16 @@ namespace TalneLin.APIs.Controllers
                 {
                     DateTime sD = DateTime.Parse(schedule);
                     DateTime eD = sD.AddMinutes(30);
-                    string sT = DateTime.Parse(schedule).ToShortTimeString();
-                    string eT = sD.AddMinutes(30).ToShortTimeString();
+                    string sT = DateTime.Parse(schedule).ToString("s");
+                    string eT = sD.AddMinutes(30).ToString("s");
 
                     string bodyStr = $"body='body'&enddt={Uri.EscapeDataString(eD.ToString())}&startdt={Uri.EscapeDataString(sD.ToString())}&subject={Uri.EscapeDataString(subjectTitle)}&to={to}";
-                    var linkUrl = $"https://outlook.office.com/calendar/0/deeplink/compose?enddt={eT}&startdt={sT}&subject={subjectTitleDB}&to={model.SchedulerEmail}";
+                    var linkUrl = $"https://outlook.office.com/calendar/0/deeplink/compose?enddt={eT}&startdt={sT}&subject={WebUtility.UrlEncode(subjectTitleDB)}&to={WebUtility.UrlEncode(model.SchedulerEmail)}";
                     no = no + 1;
                     var linkStr  = $"<a href='{linkUrl}'" +
                                     "style='display: inline-block;padding: 0.46em 1.6em;color: #000000;text-align: left;border: 0.1em solid #000000;margin: 0 0.2em 0.2em 0;text-decoration: none'>" +
                                     $" <span>{sD.ToString("yyyy-MM-dd")}</span><br>" +
-                                    $" <span>{sD.Hour}:{(sD.Minute.ToString() == "0" ? "00" : sD.Minute.ToString())} - {eD.Hour}:{(eD.Minute.ToString() == "0" ? "00" : eD.Minute.ToString())}</span><br>" +
+                                    $" <span>{sD.Hour}:{sD.Minute.ToString("00")} - {eD.Hour}:{eD.Minute.ToString("00")}</span><br>" +
                                     " <span>Available: Everyone</span>" +
                                     "</a>";
                     content = content + linkStr;
@@ -241,7 +243,7 @@ namespace TalneLin.APIs.Controllers
                 var toList = new List<string>();
                 toList.Add(model.SchedulerEmail);
                 var emailMessage = new Message(toList, subjectTitleDB, body);
-                _emailSender.SendEmailAsync(emailMessage);
+                await _emailSender.SendEmailAsync(emailMessage);
 
                 return Ok("Success");
             }
@@ -253,7 +255,7 @@ namespace TalneLin.APIs.Controllers
         }
 
         [HttpPost("meshcal-client-free")]
-        public IActionResult MeshcalClientFree(MeshcalClientRequest model)
+        public async Task<IActionResult> MeshcalClientFree(MeshcalClientRequest model)
         {
             try
             {
@@ -285,7 +287,7 @@ namespace TalneLin.APIs.Controllers
                     fromEmail = model.SchedulerEmail.Split("@")[0];
                 }
 
-                var html = string.Format("<div><p>Hello {0},</p><p>Congratulations, please choose from the following Secured Meshcal Meeting availabilities</p>", fromEmail);
+                var html = string.Format("<div><p>Hello {0},</p><p>Congratulations, please choose from the following Secured Meshcal Meeting availabilities</p>", WebUtility.HtmlEncode(fromEmail));
                 var content = string.Empty;
                 int no = 0;
                 var preBody = "https://outlook.office.com/calendar/0/deeplink/compose?";
@@ -295,16 +297,16 @@ namespace TalneLin.APIs.Controllers
                 {
                     DateTime sD = DateTime.Parse(schedule);
                     DateTime eD = sD.AddMinutes(30);
-                    string sT = DateTime.Parse(schedule).ToShortTimeString();
-                    string eT = sD.AddMinutes(30).ToShortTimeString();
+                    string sT = DateTime.Parse(schedule).ToString("s");
+                    string eT = sD.AddMinutes(30).ToString("s");
 
                     string bodyStr = $"body='body'&enddt={Uri.EscapeDataString(eD.ToString())}&startdt={Uri.EscapeDataString(sD.ToString())}&subject={Uri.EscapeDataString(subjectTitle)}&to={to}";
-                    var linkUrl = $"https://outlook.office.com/calendar/0/deeplink/compose?enddt={eT}&startdt={sT}&subject={subjectTitle}&to={model.Email}";
+                    var linkUrl = $"https://outlook.office.com/calendar/0/deeplink/compose?enddt={eT}&startdt={sT}&subject={WebUtility.UrlEncode(subjectTitle)}&to={WebUtility.UrlEncode(model.Email)}";
                     no = no + 1;
                     var linkStr  = $"<a href='{linkUrl}'" +
                                     "style='display: inline-block;padding: 0.46em 1.6em;color: #000000;text-align: left;border: 0.1em solid #000000;margin: 0 0.2em 0.2em 0;text-decoration: none'>" +
                                     $" <span>{sD.ToString("yyyy-MM-dd")}</span><br>" +
-                                    $" <span>{sD.Hour}:{(sD.Minute.ToString() == "0" ? "00" : sD.Minute.ToString())} - {eD.Hour}:{(eD.Minute.ToString() == "0" ? "00" : eD.Minute.ToString())}</span><br>" +
+                                    $" <span>{sD.Hour}:{sD.Minute.ToString("00")} - {eD.Hour}:{eD.Minute.ToString("00")}</span><br>" +
                                     " <span>Available: Everyone</span>" +
                                     "</a>";
                     content = content + linkStr;
@@ -315,7 +317,7 @@ namespace TalneLin.APIs.Controllers
                 var toList = new List<string>();
                 toList.Add(meshcalDB.Email);
                 var emailMessage = new Message(toList, subjectTitle, body);
-                _emailSender.SendEmailAsync(emailMessage);
+                await _emailSender.SendEmailAsync(emailMessage);
 
                 return Ok("Success");
             }

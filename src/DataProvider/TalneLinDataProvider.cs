@@ -19,7 +19,8 @@ namespace TalneLin.APIs.DataProvider
         {
             if (string.IsNullOrEmpty(user.Password))
             {
-                user.Password = "TalneLinDemo123";
+                // A random password that nobody knows, not one written in the code.
+                user.Password = Convert.ToBase64String(RandomNumberGenerator.GetBytes(32));
             }
             byte[] passwordHash, passwordSalt;
             // 1. Hash password
@@ -70,8 +71,8 @@ namespace TalneLin.APIs.DataProvider
         public User Login(UserRequest usr)
         {
 
-            // 1. Get user by email
-            var user = _dbContext.User.FirstOrDefault(x => x.Email == usr.Email.ToLower());
+            // 1. Get the enabled user by email, in any case
+            var user = _dbContext.User.FirstOrDefault(x => x.Email.ToLower() == usr.Email.ToLower() && x.Enable == true);
             if (user == null)
             {               
                 return null;

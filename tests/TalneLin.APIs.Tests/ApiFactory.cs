@@ -1,9 +1,11 @@
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.Configuration;
+using MimeKit;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Json;
@@ -89,5 +91,26 @@ namespace TalneLin.APIs.Tests
         protected Task<HttpResponseMessage> Post(string path, object body) => Client.PostAsJsonAsync(path, body);
 
         protected async Task<string> PostText(string path, object body) => await (await Post(path, body)).Content.ReadAsStringAsync();
+
+        /// <summary>
+        /// Waits for the one mail delivered to the address.
+        /// </summary>
+        protected async Task<MimeMessage> DeliveredTo(string address)
+        {
+            for (var i = 0; i < 100; i++)
+            {
+                if (Directory.Exists(Factory.MailFolder))
+                {
+                    var messages = Directory.GetFiles(Factory.MailFolder, "*.eml").Select(f => MimeMessage.Load(f))
+                        .Where(m => m.To.Mailboxes.Any(x => x.Address == address)).ToList();
+                    if (messages.Count > 0)
+                    {
+                        return Assert.Single(messages);
+                    }
+                }
+                await Task.Delay(100);
+            }
+            throw new TimeoutException($"no mail reached {address}");
+        }
     }
 }

@@ -1,7 +1,5 @@
-using MimeKit;
 using System;
 using System.IO;
-using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
 using Xunit;
@@ -40,39 +38,19 @@ namespace TalneLin.APIs.Tests
             response.EnsureSuccessStatusCode();
         }
 
-        /// <summary>
-        /// Waits for the one mail delivered to the address; the controller does not await sending.
-        /// </summary>
-        private async Task<MimeMessage> DeliveredTo(string address)
-        {
-            for (var i = 0; i < 100; i++)
-            {
-                if (Directory.Exists(Factory.MailFolder))
-                {
-                    var messages = Directory.GetFiles(Factory.MailFolder, "*.eml").Select(f => MimeMessage.Load(f))
-                        .Where(m => m.To.Mailboxes.Any(x => x.Address == address)).ToList();
-                    if (messages.Count > 0)
-                    {
-                        return Assert.Single(messages);
-                    }
-                }
-                await Task.Delay(100);
-            }
-            throw new TimeoutException($"no mail reached {address}");
-        }
-
         [Fact]
         public async Task MeshcalClientMailsTheSchedulerOneLinkPerSlot()
         {
             var meshcalId = Guid.NewGuid();
-            await SendEmail(meshcalId, "ann@x.test", "Planning");
-            var scheduler = $"sched{Guid.NewGuid():N}@x.test";
+            await SendEmail(meshcalId, "ann@x.test", "Ann's plan");
+            var scheduler = $"o'sched{Guid.NewGuid():N}@x.test";
 
             Assert.Equal("Success", await PostText("/api/User/meshcal-client", ClientRequest(meshcalId, scheduler)));
 
             var mail = await DeliveredTo(scheduler);
-            Assert.Equal("Planning", mail.Subject);
-            Assert.Contains($"Hello {scheduler.Split('@')[0]},", mail.HtmlBody);
+            Assert.Equal("Ann's plan", mail.Subject);
+            Assert.Contains($"Hello {WebUtility.HtmlEncode(scheduler.Split('@')[0])},", mail.HtmlBody);
+            Assert.Contains($"?enddt=2026-12-20T10:30:00&startdt=2026-12-20T10:00:00&subject=Ann%27s+plan&to={WebUtility.UrlEncode(scheduler)}'", mail.HtmlBody);
             Assert.Contains("10:00 - 10:30", mail.HtmlBody);
             Assert.Contains("14:30 - 15:00", mail.HtmlBody);
             Assert.Equal(2, mail.HtmlBody.Split("<a href=").Length - 1);
@@ -94,11 +72,13 @@ namespace TalneLin.APIs.Tests
         {
             var meshcalId = Guid.NewGuid();
             var inviter = $"ann{Guid.NewGuid():N}@x.test";
-            await SendEmail(meshcalId, inviter, "Retro");
+            await SendEmail(meshcalId, inviter, "Ann's retro");
 
             Assert.Equal("Success", await PostText("/api/User/meshcal-client-free", ClientRequest(meshcalId, "sched@x.test")));
 
-            Assert.Equal("Retro", (await DeliveredTo(inviter)).Subject);
+            var mail = await DeliveredTo(inviter);
+            Assert.Equal("Ann's retro", mail.Subject);
+            Assert.Contains("&subject=Ann%27s+retro&to=carl%40x.test'", mail.HtmlBody);
         }
 
         [Fact]

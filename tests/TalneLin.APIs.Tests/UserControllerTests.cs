@@ -37,7 +37,7 @@ namespace TalneLin.APIs.Tests
         [Fact]
         public async Task LoginChecksThePassword()
         {
-            var email = NewEmail();
+            var email = "Ann" + NewEmail();
             await PostText("/api/User/register", new { userName = "ann", email, password = "right" });
 
             var ok = JObject.Parse(await PostText("/api/User/login", new { email, password = "right" }));
@@ -46,6 +46,10 @@ namespace TalneLin.APIs.Tests
             var wrong = JObject.Parse(await PostText("/api/User/login", new { email, password = "wrong" }));
             Assert.False((bool)wrong["isSuccess"]);
             Assert.Equal("User not exist", (string)wrong["message"]);
+
+            var noPassword = NewEmail();
+            await PostText("/api/User/register", new { userName = "bob", email = noPassword, password = "" });
+            Assert.False((bool)JObject.Parse(await PostText("/api/User/login", new { email = noPassword, password = "TalneLinDemo123" }))["isSuccess"]);
         }
 
         [Fact]
@@ -63,6 +67,7 @@ namespace TalneLin.APIs.Tests
             Assert.Equal("true", await PostText("/api/User/delete-user", new { userId = (string)otherUser["userId"] }));
             users = JArray.Parse(await PostText("/api/User/get-users", new { email = caller }));
             Assert.DoesNotContain(users, u => (string)u["email"] == other);
+            Assert.False((bool)JObject.Parse(await PostText("/api/User/login", new { email = other, password = "pw" }))["isSuccess"]);
             Assert.Equal("false", await PostText("/api/User/delete-user", new { userId = Guid.NewGuid() }));
         }
 
@@ -80,6 +85,7 @@ namespace TalneLin.APIs.Tests
             connection.On<string>("notification", message => notification.TrySetResult(message));
             await connection.StartAsync();
             var meshcalId = Guid.NewGuid();
+            var (a, b) = (NewEmail(), NewEmail());
 
             var invitees = JArray.Parse(await PostText("/api/User/send-email", new
             {
@@ -87,15 +93,18 @@ namespace TalneLin.APIs.Tests
                 inviterName = "ann",
                 inviterEmail = "ann@x.test",
                 subjectTitle = "Planning",
-                inviteeMails = "a@x.test;b@x.test",
+                inviteeMails = $"{a};{b}",
                 body = "Join with tokenString",
                 data = "{}"
             }));
 
-            Assert.Equal(new[] { "a@x.test", "b@x.test" }, invitees.Select(x => (string)x));
+            Assert.Equal(new[] { a, b }, invitees.Select(x => (string)x));
+            var mail = await DeliveredTo(a);
+            Assert.Equal(new[] { a, b }, mail.To.Mailboxes.Select(x => x.Address));
+            Assert.Matches(@"Join with eyJ[\w-]+\.[\w-]+\.[\w-]+ ", mail.HtmlBody);
             var message = JObject.Parse(await notification.Task.WaitAsync(TimeSpan.FromSeconds(10)));
             Assert.Equal(meshcalId, (Guid)message["MeshcalId"]);
-            Assert.Equal(new[] { "a@x.test", "b@x.test" }, message["ListEmail"].Select(x => (string)x));
+            Assert.Equal(new[] { a, b }, message["ListEmail"].Select(x => (string)x));
             using var scope = Factory.Services.CreateScope();
             var row = scope.ServiceProvider.GetRequiredService<TalneLinDbContext>().MeshcalManagement.Single(x => x.MeshcalId == meshcalId);
             Assert.Equal(("server", "ann@x.test", "Planning"), (row.Type, row.Email, row.SubjectTitle));
