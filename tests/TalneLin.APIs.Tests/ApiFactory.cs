@@ -93,24 +93,9 @@ namespace TalneLin.APIs.Tests
         protected async Task<string> PostText(string path, object body) => await (await Post(path, body)).Content.ReadAsStringAsync();
 
         /// <summary>
-        /// Waits for the one mail delivered to the address.
+        /// The one mail delivered to the address; the endpoints return once the stand-in has saved it.
         /// </summary>
-        protected async Task<MimeMessage> DeliveredTo(string address)
-        {
-            for (var i = 0; i < 100; i++)
-            {
-                if (Directory.Exists(Factory.MailFolder))
-                {
-                    var messages = Directory.GetFiles(Factory.MailFolder, "*.eml").Select(f => MimeMessage.Load(f))
-                        .Where(m => m.To.Mailboxes.Any(x => x.Address == address)).ToList();
-                    if (messages.Count > 0)
-                    {
-                        return Assert.Single(messages);
-                    }
-                }
-                await Task.Delay(100);
-            }
-            throw new TimeoutException($"no mail reached {address}");
-        }
+        protected MimeMessage DeliveredTo(string address) => Assert.Single(Directory.GetFiles(Factory.MailFolder, "*.eml")
+            .Select(f => MimeMessage.Load(f)), m => m.To.Mailboxes.Any(x => x.Address == address));
     }
 }

@@ -47,7 +47,7 @@ namespace TalneLin.APIs.Tests
 
             Assert.Equal("Success", await PostText("/api/User/meshcal-client", ClientRequest(meshcalId, scheduler)));
 
-            var mail = await DeliveredTo(scheduler);
+            var mail = DeliveredTo(scheduler);
             Assert.Equal("Ann's plan", mail.Subject);
             Assert.Contains($"Hello {WebUtility.HtmlEncode(scheduler.Split('@')[0])},", mail.HtmlBody);
             Assert.Contains($"?enddt=2026-12-20T10:30:00&startdt=2026-12-20T10:00:00&subject=Ann%27s+plan&to={WebUtility.UrlEncode(scheduler)}'", mail.HtmlBody);
@@ -64,7 +64,7 @@ namespace TalneLin.APIs.Tests
 
             await Post("/api/User/meshcal-client", ClientRequest(Guid.NewGuid(), scheduler));
 
-            Assert.Equal("Meshcal Schedule", (await DeliveredTo(scheduler)).Subject);
+            Assert.Equal("Meshcal Schedule", DeliveredTo(scheduler).Subject);
         }
 
         [Fact]
@@ -76,7 +76,7 @@ namespace TalneLin.APIs.Tests
 
             Assert.Equal("Success", await PostText("/api/User/meshcal-client-free", ClientRequest(meshcalId, "sched@x.test")));
 
-            var mail = await DeliveredTo(inviter);
+            var mail = DeliveredTo(inviter);
             Assert.Equal("Ann's retro", mail.Subject);
             Assert.Contains("&subject=Ann%27s+retro&to=carl%40x.test'", mail.HtmlBody);
         }

@@ -99,7 +99,7 @@ namespace TalneLin.APIs.Tests
             }));
 
             Assert.Equal(new[] { a, b }, invitees.Select(x => (string)x));
-            var mail = await DeliveredTo(a);
+            var mail = DeliveredTo(a);
             Assert.Equal(new[] { a, b }, mail.To.Mailboxes.Select(x => x.Address));
             Assert.Matches(@"Join with eyJ[\w-]+\.[\w-]+\.[\w-]+ ", mail.HtmlBody);
             var message = JObject.Parse(await notification.Task.WaitAsync(TimeSpan.FromSeconds(10)));
