@@ -31,7 +31,7 @@ namespace TalneLin.APIs.Controllers
 
 
         [HttpPost("google-authen")]
-        public async Task<IActionResult> GoogleAuthenicate([FromBody] GoogleCalendar request)
+        public async Task<IActionResult> GoogleAuthenticate([FromBody] GoogleCalendar request)
         {
             var rt = await GoogleCalendarHelper.GoogleAuthen(request);
             if (rt != null)

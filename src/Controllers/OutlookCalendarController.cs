@@ -47,7 +47,7 @@ namespace TalneLin.APIs.Controllers
         }
 
         [HttpPost("outlook-authen")]
-        public async Task<IActionResult> OutlookAuthenicate([FromBody] GoogleCalendar request)
+        public async Task<IActionResult> OutlookAuthenticate([FromBody] GoogleCalendar request)
         {
             var confidentialClientApplication = ConfidentialClientApplicationBuilder
                     .Create(_config["AzureAd:ClientId"])

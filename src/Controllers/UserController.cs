@@ -164,10 +164,10 @@ namespace TalneLin.APIs.Controllers
                     emailList.Add(str);
                 }
                 await _emailSender.SendEmailAsync(new Message(emailList, model.SubjectTitle, body));
-                var ressponse = new MeshcalClientRespone();
-                ressponse.MeshcalId = model.MeshcalId;
-                ressponse.ListEmail = emailList;
-                var mshResult = JsonConvert.SerializeObject(ressponse);
+                var response = new MeshcalClientRespone();
+                response.MeshcalId = model.MeshcalId;
+                response.ListEmail = emailList;
+                var mshResult = JsonConvert.SerializeObject(response);
                 await this._hubContext.Clients.All.SendAsync("notification", mshResult);
                 return Ok(emailList);
             }

@@ -140,10 +140,10 @@ namespace TalneLin.APIs.DataProvider
 
         public string GetSubjectTitleById(Guid id)
         {
-            var subjectTitle = _dbContext.MeshcalManagement.Where(x => x.MeshcalId == id && x.Type == "server").FirstOrDefault();
-            if (subjectTitle != null)
+            var meshcalManagement = _dbContext.MeshcalManagement.Where(x => x.MeshcalId == id && x.Type == "server").FirstOrDefault();
+            if (meshcalManagement != null)
             {
-                return subjectTitle.SubjectTitle;
+                return meshcalManagement.SubjectTitle;
             }
             return string.Empty;
         }
