@@ -215,20 +215,15 @@ namespace TalneLin.APIs.Controllers
 
                 var html = string.Format("<div><p>Hello {0},</p><p>Congratulations, please choose from the following Secured Meshcal Meeting availabilities</p>", WebUtility.HtmlEncode(fromEmail));
                 var content = string.Empty;
-                int no = 0;
-                var preBody = "https://outlook.office.com/calendar/0/deeplink/compose?";
-                var to = model.SchedulerEmail;
 
                 foreach (var schedule in model.ScheduleFrees)
                 {
                     DateTime sD = DateTime.Parse(schedule);
                     DateTime eD = sD.AddMinutes(30);
-                    string sT = DateTime.Parse(schedule).ToString("s");
-                    string eT = sD.AddMinutes(30).ToString("s");
+                    string sT = sD.ToString("s");
+                    string eT = eD.ToString("s");
 
-                    string bodyStr = $"body='body'&enddt={Uri.EscapeDataString(eD.ToString())}&startdt={Uri.EscapeDataString(sD.ToString())}&subject={Uri.EscapeDataString(subjectTitle)}&to={to}";
                     var linkUrl = $"https://outlook.office.com/calendar/0/deeplink/compose?enddt={eT}&startdt={sT}&subject={WebUtility.UrlEncode(subjectTitleDB)}&to={WebUtility.UrlEncode(model.SchedulerEmail)}";
-                    no = no + 1;
                     var linkStr  = $"<a href='{linkUrl}'" +
                                     "style='display: inline-block;padding: 0.46em 1.6em;color: #000000;text-align: left;border: 0.1em solid #000000;margin: 0 0.2em 0.2em 0;text-decoration: none'>" +
                                     $" <span>{sD.ToString("yyyy-MM-dd")}</span><br>" +
@@ -289,20 +284,15 @@ namespace TalneLin.APIs.Controllers
 
                 var html = string.Format("<div><p>Hello {0},</p><p>Congratulations, please choose from the following Secured Meshcal Meeting availabilities</p>", WebUtility.HtmlEncode(fromEmail));
                 var content = string.Empty;
-                int no = 0;
-                var preBody = "https://outlook.office.com/calendar/0/deeplink/compose?";
-                var to = model.SchedulerEmail;
 
                 foreach (var schedule in model.ScheduleFrees)
                 {
                     DateTime sD = DateTime.Parse(schedule);
                     DateTime eD = sD.AddMinutes(30);
-                    string sT = DateTime.Parse(schedule).ToString("s");
-                    string eT = sD.AddMinutes(30).ToString("s");
+                    string sT = sD.ToString("s");
+                    string eT = eD.ToString("s");
 
-                    string bodyStr = $"body='body'&enddt={Uri.EscapeDataString(eD.ToString())}&startdt={Uri.EscapeDataString(sD.ToString())}&subject={Uri.EscapeDataString(subjectTitle)}&to={to}";
                     var linkUrl = $"https://outlook.office.com/calendar/0/deeplink/compose?enddt={eT}&startdt={sT}&subject={WebUtility.UrlEncode(subjectTitle)}&to={WebUtility.UrlEncode(model.Email)}";
-                    no = no + 1;
                     var linkStr  = $"<a href='{linkUrl}'" +
                                     "style='display: inline-block;padding: 0.46em 1.6em;color: #000000;text-align: left;border: 0.1em solid #000000;margin: 0 0.2em 0.2em 0;text-decoration: none'>" +
                                     $" <span>{sD.ToString("yyyy-MM-dd")}</span><br>" +
