@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using Microsoft.Graph;
 using TalneLin.Models;
 using Microsoft.Identity.Client;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Graph.Auth;
 using TalneLin.APIs.Helper;
 
@@ -13,9 +14,9 @@ namespace TalneLin.APIs.Controllers
     [ApiController]
     public class OutlookCalendarController : Controller
     {
-        private readonly Microsoft.Extensions.Configuration.IConfiguration _config;
+        private readonly IConfiguration _config;
 
-        public OutlookCalendarController(Microsoft.Extensions.Configuration.IConfiguration config)
+        public OutlookCalendarController(IConfiguration config)
         {
             _config = config;
         }

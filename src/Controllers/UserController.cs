@@ -9,6 +9,7 @@ using TalneLin.APIs.Services;
 using System;
 using System.Collections.Generic;
 using System.Net;
+using Microsoft.Extensions.Configuration;
 
 namespace TalneLin.APIs.Controllers
 {    
@@ -21,13 +22,13 @@ namespace TalneLin.APIs.Controllers
         private readonly IHubContext<NotificationHub> _hubContext;
         private readonly IEZCalDataProvider _talneLinDataProvider;
         private readonly IEmailSender _emailSender;
-        private Microsoft.Extensions.Configuration.IConfiguration _config;
+        private IConfiguration _config;
 
         #endregion
 
         #region public  variables
 
-        public UserController(IEZCalDataProvider dataProvider, IHubContext<NotificationHub> hubContext, IEmailSender emailSender, Microsoft.Extensions.Configuration.IConfiguration config)
+        public UserController(IEZCalDataProvider dataProvider, IHubContext<NotificationHub> hubContext, IEmailSender emailSender, IConfiguration config)
         {
             _talneLinDataProvider = dataProvider;
             _emailSender = emailSender;

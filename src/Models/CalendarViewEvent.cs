@@ -17,8 +17,8 @@ namespace TalneLin.APIs.Models
             Organizer = graphEvent.Organizer.EmailAddress.Name;
             // Only the DateTime text is parsed and the paired TimeZone is dropped, so Start and
             // End carry no zone of their own.
-            Start = System.DateTime.Parse(graphEvent.Start.DateTime);
-            End = System.DateTime.Parse(graphEvent.End.DateTime);
+            Start = DateTime.Parse(graphEvent.Start.DateTime);
+            End = DateTime.Parse(graphEvent.End.DateTime);
         }
 
         /// <summary>
